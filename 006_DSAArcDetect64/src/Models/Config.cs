@@ -2,6 +2,7 @@ using Intel.DSA.CommonCore.Rules.Models;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Threading;
 
 namespace DSAArcDetect64.Models
@@ -12,6 +13,7 @@ namespace DSAArcDetect64.Models
         /// Values are read from the JSON by name or number; Never is the default when a value is
         /// left out.
         /// </summary>
+        [JsonConverter(typeof(JsonStringEnumConverter))]
         public enum ReBarSupported
         {
             Never,

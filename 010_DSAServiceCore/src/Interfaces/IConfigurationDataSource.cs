@@ -1,0 +1,10 @@
+namespace DSAServiceCore.Interfaces
+{
+    /// <summary>
+    /// The configuration and catalog held by the DSA data.
+    /// </summary>
+    public interface IConfigurationDataSource
+    {
+        string GetRebarConfiguration();
+    }
+}
