@@ -363,7 +363,7 @@ namespace DSAServiceHelper
                                 try
                                 {
                                     using (var sc = new DSACommunicationServiceProxy.DsaClient())
-                                        sc.OpenFolderDialogResult(DSACommunicationServiceProxy.SelectFolderResult.Failed,
+                                        sc.OpenFolderDialogResult(DSACommunicationServiceProxy.SelectFolderResult.ServiceHelperOpenFolderError,
                                             null);
                                 }
                                 catch (Exception ex2)

@@ -1,3 +1,5 @@
+using Intel.DSA.CommonCore.Interfaces;
+
 namespace Intel.DSA.CommonCore.Controllers.Computer
 {
     /// <summary>
@@ -5,6 +7,17 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
     /// </summary>
     public static class Global
     {
+        public static ILogging Logging { get; set; }
+
+        public static ILogging NetworkLogging { get; set; }
+
+        public static ITelemetry Telemetry { get; set; }
+
         public static RegistryController Registry { get; set; } = new RegistryController();
+
+        /// <summary>
+        /// The event log source of this program, once it exists.
+        /// </summary>
+        public static string EventLogSource { get; set; }
     }
 }
