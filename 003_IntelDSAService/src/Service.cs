@@ -162,9 +162,9 @@ namespace Intel.DSA.Service
                         //
                         var pathEntryAdded = Common.AddDsaToPathIfNeeded(dsaDirectory);
                         // A returned value different from dsaDirectory is treated as the path
-                        // having been changed. The event is recorded and the directory is stored
-                        // back into settings. An exception here switches to the fallback directory
-                        // instead.
+                        // having been changed. The event is recorded and the changed directory is
+                        // stored into settings. An exception here switches to the fallback
+                        // directory instead.
                         if (pathEntryAdded != dsaDirectory)
                         {
                             Global.Telemetry.RecordInfo(
@@ -173,7 +173,7 @@ namespace Intel.DSA.Service
                                 false,
                                 nameof(OnStartTask));
 
-                            settingController.SetDsaDirectory(dsaDirectory);
+                            settingController.SetDsaDirectory(pathEntryAdded);
                         }
                     }
                     catch (Exception e)

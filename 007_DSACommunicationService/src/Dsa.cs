@@ -5,16 +5,13 @@ namespace DSACommunicationService
     using System.ServiceModel;
     using System.Threading.Tasks;
     using DSACommunicationService.Controllers;
-    using DSACommonCore.Controllers.Contracts;
     using DSAServiceCore.Controllers;
     using DSAServiceCore.Controllers.Computer;
     using DSAServiceCore.Controllers.DsaWebClient;
     using DSAServiceCore.Controllers.Session;
-    using DSAServiceCore.DsaApp;
     using DSAServiceCore.Interfaces;
     using DSAServiceCore.Models;
     using DSAServiceCore.WcfModels;
-    using DSAWcfProxies;
     using Intel.DSA.CommonCore;
     using Intel.DSA.CommonCore.Controllers;
     using Intel.DSA.CommonCore.Controllers.Computer;

@@ -109,3 +109,16 @@ namespace DSAExternalService
         DSARestService.ClientModels.IsLatestResult IsLatest();
     }
 }
+
+namespace DSAExternalService
+{
+    using System.ServiceModel;
+
+    /// <summary>
+    /// The "External" WCF service: detection, download, install and self-update together.
+    /// </summary>
+    [ServiceContract]
+    public interface IExternal : IDetection, IDownload, IInstall, ISelfUpdate
+    {
+    }
+}

@@ -71,9 +71,9 @@ namespace Intel.DSA.CommonCore.Controllers
 
         internal static void WriteToEventLog(string message, EventLogEntryType entryType, Type type, string method)
         {
-            if (Global.EventLogSource != null)
+            if (Computer.Global.EventLogSource != null)
             {
-                EventLog.WriteEntry(Global.EventLogSource, $"{type?.Name}.{method}: {message}", entryType);
+                EventLog.WriteEntry(Computer.Global.EventLogSource, $"{type?.Name}.{method}: {message}", entryType);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Intel.DSA.CommonCore.Helpers
         {
             try
             {
-                var logging = Global.Logging;
+                var logging = Controllers.Computer.Global.Logging;
                 if (logging == null)
                 {
                     LoggingController.WriteToEventLog(message + (exception == null ? "" : " " + exception), entryType, type, method);

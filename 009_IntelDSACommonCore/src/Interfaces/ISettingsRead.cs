@@ -18,5 +18,9 @@ namespace Intel.DSA.CommonCore.Interfaces
         string GetDsaLocalLogDirectory();
 
         string GetDsaInstallsLogDirectory();
+
+        bool IsLanguageSettingValid();
+
+        void LogSettings(ILogging logging);
     }
 }

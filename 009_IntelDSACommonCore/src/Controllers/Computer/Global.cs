@@ -13,6 +13,8 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
         public static ITelemetry Telemetry { get; set; }
 
+        public static ILocalization Localization { get; set; } = new LocalizationController();
+
         public static RegistryController Registry { get; set; } = new RegistryController();
 
         /// <summary>

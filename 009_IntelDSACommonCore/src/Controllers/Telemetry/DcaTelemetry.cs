@@ -15,7 +15,7 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
 
         public void WriteEvent(string message, TelemetryEventIds eventId)
         {
-            string directory = new SettingsReadController().GetDsaServiceLogDirectory();
+            string directory = new Computer.SettingsReadController().GetDsaServiceLogDirectory();
             lock (Lock)
             {
                 Directory.CreateDirectory(directory);

@@ -32,3 +32,13 @@ namespace Intel.DSA.CommonCore.Models.Telemetry
         }
     }
 }
+
+namespace Intel.DSA.CommonCore.Models.Telemetry
+{
+    /// <summary>
+    /// Information record: the service added the DSA folder to the configured directory.
+    /// </summary>
+    public class DsaAddedToDirectoryPath
+    {
+    }
+}

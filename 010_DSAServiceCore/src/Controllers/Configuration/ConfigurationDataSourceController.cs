@@ -1,7 +1,10 @@
 namespace DSAServiceCore.Controllers.Configuration
 {
     using System;
+    using System.Collections.Generic;
+    using System.Text.Json;
     using DSAServiceCore.Interfaces;
+    using DSAServiceCore.Models;
 
     /// <summary>
     /// Reads the entries of the DSA data zip downloaded from DataUri.
@@ -9,6 +12,9 @@ namespace DSAServiceCore.Controllers.Configuration
     public class ConfigurationDataSourceController : IConfigurationDataSource
     {
         private const string REBAR_ENTRY = "Rebar.json";
+        private const string UPDATES_ENTRY = "Updates.json";
+
+        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
         private readonly ZipController _zip;
 
@@ -26,6 +32,20 @@ namespace DSAServiceCore.Controllers.Configuration
         public string GetRebarConfiguration()
         {
             return _zip.ReadEntryText(REBAR_ENTRY);
+        }
+
+        /// <summary>
+        /// The update catalog; download addresses are made absolute against the data URI.
+        /// </summary>
+        public List<AvailableUpdate> GetUpdates()
+        {
+            var updates = JsonSerializer.Deserialize<List<AvailableUpdate>>(_zip.ReadEntryText(UPDATES_ENTRY), Options);
+            foreach (AvailableUpdate update in updates)
+            {
+                update.DownloadUrl = update.DownloadUrl == null ? null : new Uri(DataUri, update.DownloadUrl).AbsoluteUri;
+            }
+
+            return updates;
         }
     }
 }

@@ -1,0 +1,47 @@
+namespace DSAServiceCore.Controllers.Network
+{
+    using System;
+    using System.Net;
+    using System.Threading.Tasks;
+    using Intel.DSA.CommonCore.Models.Network;
+
+    /// <summary>
+    /// Downloads over http(s) and file URIs with DSA's user agent; data downloads are kept in the
+    /// download cache.
+    /// </summary>
+    public class DownloadController
+    {
+        private readonly DownloadCacheController _downloadCache;
+
+        public DownloadController(DownloadCacheController downloadCache)
+        {
+            _downloadCache = downloadCache;
+        }
+
+        public UserAgent DsaUserAgent { get; set; }
+
+        /// <summary>
+        /// Downloads the URI's content and stores it in the cache.
+        /// </summary>
+        public async Task<byte[]> DownloadDataAsync(Uri uri)
+        {
+            using (WebClient client = CreateClient())
+            {
+                byte[] content = await client.DownloadDataTaskAsync(uri);
+                _downloadCache.Store(uri, content);
+                return content;
+            }
+        }
+
+        private WebClient CreateClient()
+        {
+            var client = new WebClient();
+            if (DsaUserAgent != null)
+            {
+                client.Headers[HttpRequestHeader.UserAgent] = DsaUserAgent.ToString();
+            }
+
+            return client;
+        }
+    }
+}
