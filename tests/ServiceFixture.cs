@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Intel.DSA.CommonCore.Controllers.Computer;
+using Microsoft.Win32;
+
+namespace DSA.Tests
+{
+    /// <summary>
+    /// The service as the README runs it: the data server serving stubs/server/www, the stand-in
+    /// machine, and DSAService.exe under mono-service.
+    /// </summary>
+    public sealed class ServiceFixture : IDisposable
+    {
+        private readonly HttpListener _server = new HttpListener();
+        private Process _service;
+
+        public ServiceFixture()
+        {
+            TestEnvironment.Init();
+            File.Copy(Path.Combine(TestEnvironment.Repo, "stubs", "server", "machine.json"), TestEnvironment.MachineFile, true);
+            int port = FreePort();
+            DataUri = $"http://127.0.0.1:{port}/DsaData.zip";
+            _server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _server.Start();
+            Task.Run(ServeFilesAsync);
+            Global.Registry.SetStringValue(RegistryHive.LocalMachine, SettingsReadController.SettingsKey, "DataUri", DataUri);
+            Start();
+        }
+
+        public string DataUri { get; }
+
+        public static string ServiceLog => Path.Combine(new SettingsReadController().GetDsaServiceLogDirectory(), "DSAService.log");
+
+        public static T Client<T>(string address) =>
+            new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(address)).CreateChannel();
+
+        public static Publicinterface.IDsa Dsa => Client<Publicinterface.IDsa>("http://localhost:28385/DSACommunicationService/Dsa");
+
+        public static DSAExternalService.IExternal External => Client<DSAExternalService.IExternal>("http://localhost:28386/DSAExternalService/External");
+
+        public void Start()
+        {
+            string bin = TestEnvironment.Bin.Replace(Path.Combine("tests", "bin"), Path.Combine("003_IntelDSAService", "bin"));
+            var start = new ProcessStartInfo("mono-service", $"--no-daemon -l:{Path.Combine(TestEnvironment.Root, "dsa.lock")} DSAService.exe")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = bin
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            long logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
+            _service = Process.Start(start);
+            WaitForLog("Scan found", logStart);
+        }
+
+        /// <summary>
+        /// Sends the signal mono-service takes for a service control (TERM stops, USR1 pauses,
+        /// USR2 continues).
+        /// </summary>
+        public void Signal(string signal)
+        {
+            Process.Start("kill", $"-{signal} {_service.Id}").WaitForExit();
+        }
+
+        public void Stop()
+        {
+            Signal("TERM");
+            _service.WaitForExit(20000);
+        }
+
+        /// <summary>
+        /// What the service log holds from the offset on, once it holds the text.
+        /// </summary>
+        public static string WaitForLog(string text, long from = 0)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                string content = File.Exists(ServiceLog) ? ReadShared(ServiceLog).Substring((int)from) : "";
+                if (content.Contains(text))
+                {
+                    return content;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            throw new TimeoutException($"'{text}' not logged");
+        }
+
+        public static string ReadShared(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_service.HasExited)
+            {
+                Stop();
+            }
+
+            _server.Close();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private async Task ServeFilesAsync()
+        {
+            while (_server.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _server.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                string file = Path.Combine(TestEnvironment.Repo, "stubs", "server", "www", context.Request.Url.AbsolutePath.TrimStart('/'));
+                Served.Append(context.Request.UserAgent).Append('\n');
+                if (File.Exists(file))
+                {
+                    byte[] content = File.ReadAllBytes(file);
+                    await context.Response.OutputStream.WriteAsync(content, 0, content.Length);
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                }
+
+                context.Response.Close();
+            }
+        }
+
+        public StringBuilder Served { get; } = new StringBuilder();
+    }
+}

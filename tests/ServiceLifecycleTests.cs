@@ -1,0 +1,44 @@
+using System.IO;
+using Intel.DSA.CommonCore.Controllers.Computer;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DSA.Tests
+{
+    public class ServiceLifecycleTests
+    {
+        private static void SetSetting(string name, string value) =>
+            Global.Registry.SetStringValue(RegistryHive.LocalMachine, SettingsReadController.SettingsKey, name, value);
+
+        [Fact]
+        public void InvalidDirectoryFallsBackAndSignalsPauseContinueAndStop()
+        {
+            TestEnvironment.Init();
+            SetSetting("DsaDirectory", "not/a/full/path");
+            try
+            {
+                using (var service = new ServiceFixture())
+                {
+                    string settings = File.ReadAllText(Path.Combine(TestEnvironment.Root, "registry", "LocalMachine", "software", "intel",
+                        "driver and support assistant", "values.xml"));
+                    Assert.Contains("DsaDirectoryFallback\"\ntype=\"string\">True", settings);
+                    long from = new FileInfo(ServiceFixture.ServiceLog).Length;
+
+                    service.Signal("USR1");
+                    ServiceFixture.WaitForLog("Service paused", from);
+                    service.Signal("USR2");
+                    ServiceFixture.WaitForLog("Service continued", from);
+                    service.Stop();
+
+                    Assert.Contains("Session stopped", ServiceFixture.ReadShared(ServiceFixture.ServiceLog).Substring((int)from));
+                    Assert.Contains("with arguments: stoptray", File.ReadAllText(Path.Combine(TestEnvironment.DsaDirectory, "LocalLogs", "ServiceHelperAdmin.log")));
+                }
+            }
+            finally
+            {
+                SetSetting("DsaDirectory", TestEnvironment.DsaDirectory);
+                SetSetting("DsaDirectoryFallback", "False");
+            }
+        }
+    }
+}
