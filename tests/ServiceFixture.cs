@@ -36,7 +36,7 @@ namespace DSA.Tests
 
         public string DataUri { get; }
 
-        public static string ServiceLog => Path.Combine(new SettingsReadController().GetDsaServiceLogDirectory(), "DSAService.log");
+        public static string ServiceLog => Path.Combine(TestEnvironment.DsaDirectory, "ServiceLogs", "DSAService.log");
 
         public static T Client<T>(string address) =>
             new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(address)).CreateChannel();
@@ -134,12 +134,29 @@ namespace DSA.Tests
                     return;
                 }
 
+                _ = Task.Run(() => ServeFileAsync(context));
+            }
+        }
+
+        private async Task ServeFileAsync(HttpListenerContext context)
+        {
+            try
+            {
                 string file = Path.Combine(TestEnvironment.Repo, "stubs", "server", "www", context.Request.Url.AbsolutePath.TrimStart('/'));
-                Served.Append(context.Request.UserAgent).Append('\n');
+                lock (Served)
+                {
+                    Served.Append(context.Request.Url.AbsolutePath).Append(' ').Append(context.Request.UserAgent).Append('\n');
+                }
                 if (File.Exists(file))
                 {
                     byte[] content = File.ReadAllBytes(file);
-                    await context.Response.OutputStream.WriteAsync(content, 0, content.Length);
+                    context.Response.ContentLength64 = content.Length;
+                    for (int offset = 0; offset < content.Length; offset += 1024)
+                    {
+                        await context.Response.OutputStream.WriteAsync(content, offset, Math.Min(1024, content.Length - offset));
+                        await context.Response.OutputStream.FlushAsync();
+                        await Task.Delay(file.Contains("packages") ? PackageDelayMs : 0);
+                    }
                 }
                 else
                 {
@@ -148,8 +165,16 @@ namespace DSA.Tests
 
                 context.Response.Close();
             }
+            catch (Exception)
+            {
+            }
         }
 
         public StringBuilder Served { get; } = new StringBuilder();
+
+        /// <summary>
+        /// How long the server waits after each kilobyte of a package, to slow downloads down.
+        /// </summary>
+        public int PackageDelayMs { get; set; }
     }
 }

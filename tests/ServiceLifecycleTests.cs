@@ -23,6 +23,7 @@ namespace DSA.Tests
                         "driver and support assistant", "values.xml"));
                     Assert.Contains("DsaDirectoryFallback\"\ntype=\"string\">True", settings);
                     long from = new FileInfo(ServiceFixture.ServiceLog).Length;
+                    Assert.Empty(ServiceFixture.External.DownloadProgress(0));
 
                     service.Signal("USR1");
                     ServiceFixture.WaitForLog("Service paused", from);

@@ -7,16 +7,6 @@ namespace DSARestService
     using Intel.DSA.CommonCore.Enums;
 
     /// <summary>
-    /// Downloads of the last scan's updates.
-    /// </summary>
-    public class Download
-    {
-        public Task Start(List<int> recordIds, bool userInitiated) => throw new NotImplementedException();
-
-        public Task Cancel(int? recordId) => throw new NotImplementedException();
-    }
-
-    /// <summary>
     /// Installs of downloaded updates.
     /// </summary>
     public class Install

@@ -2,6 +2,7 @@ namespace DSAServiceCore.Controllers.Network
 {
     using System;
     using System.Net;
+    using System.Threading;
     using System.Threading.Tasks;
     using Intel.DSA.CommonCore.Models.Network;
 
@@ -30,6 +31,27 @@ namespace DSAServiceCore.Controllers.Network
                 byte[] content = await client.DownloadDataTaskAsync(uri);
                 _downloadCache.Store(uri, content);
                 return content;
+            }
+        }
+
+        /// <summary>
+        /// Downloads the URI into the file, reporting bytes received and total bytes; a cancelled
+        /// download throws OperationCanceledException.
+        /// </summary>
+        public async Task DownloadFileAsync(Uri uri, string path, Action<long, long> progress, CancellationToken cancellationToken)
+        {
+            using (WebClient client = CreateClient())
+            using (cancellationToken.Register(client.CancelAsync))
+            {
+                client.DownloadProgressChanged += (sender, e) => progress(e.BytesReceived, e.TotalBytesToReceive);
+                try
+                {
+                    await client.DownloadFileTaskAsync(uri, path);
+                }
+                catch (WebException e) when (e.Status == WebExceptionStatus.RequestCanceled || cancellationToken.IsCancellationRequested)
+                {
+                    throw new OperationCanceledException("Download cancelled", e, cancellationToken);
+                }
             }
         }
 
