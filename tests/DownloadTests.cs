@@ -35,9 +35,9 @@ namespace DSA.Tests
 
             WaitFor(() => Status(101)?.Status == Downloaded);
             var status = Status(101);
-            Assert.Equal(6144, status.Size);
-            Assert.Equal(6144, status.BytesDownloaded);
-            Assert.Equal(6144, new FileInfo(Path.Combine(TestEnvironment.DsaDirectory, "Downloads", "GraphicsDriver.exe")).Length);
+            Assert.Equal(TestEnvironment.PackageSize, status.Size);
+            Assert.Equal(TestEnvironment.PackageSize, status.BytesDownloaded);
+            Assert.Equal(TestEnvironment.PackageSize, new FileInfo(Path.Combine(TestEnvironment.DsaDirectory, "Downloads", "GraphicsDriver.exe")).Length);
             Assert.Contains("/packages/GraphicsDriver.exe DSA/1.0.0.0 (InstalledDsaVersion 1.0.0.0; InstallationId ", _service.Served.ToString());
             Assert.True(ServiceFixture.External.GetProductsAndDownloads("en", "US").Devices.Single(d => d.Id == 101).UpdatedDriver.PreviouslyDownloaded);
         }
@@ -46,6 +46,7 @@ namespace DSA.Tests
         public void CancelStopsOneOrEveryDownload()
         {
             _service.PackageDelayMs = 400;
+            File.Delete(Path.Combine(TestEnvironment.DsaDirectory, "Downloads", "WirelessDriver.exe"));
             ServiceFixture.External.StartDownload(0, new List<uint> { 102 });
             WaitFor(() => Status(102)?.Status == Downloading && Status(102).BytesDownloaded > 0);
 

@@ -147,9 +147,9 @@ namespace DSA.Tests
                 {
                     Served.Append(context.Request.Url.AbsolutePath).Append(' ').Append(context.Request.UserAgent).Append('\n');
                 }
-                if (File.Exists(file))
+                if (Overrides.TryGetValue(context.Request.Url.AbsolutePath, out byte[] content) || File.Exists(file))
                 {
-                    byte[] content = File.ReadAllBytes(file);
+                    content = content ?? File.ReadAllBytes(file);
                     context.Response.ContentLength64 = content.Length;
                     for (int offset = 0; offset < content.Length; offset += 1024)
                     {
@@ -171,6 +171,28 @@ namespace DSA.Tests
         }
 
         public StringBuilder Served { get; } = new StringBuilder();
+
+        /// <summary>
+        /// Content served instead of the file at that path.
+        /// </summary>
+        public System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> Overrides { get; } =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>();
+
+        /// <summary>
+        /// Takes the data server down or brings it back.
+        /// </summary>
+        public void SetServerRunning(bool running)
+        {
+            if (running)
+            {
+                _server.Start();
+                Task.Run(ServeFilesAsync);
+            }
+            else
+            {
+                _server.Stop();
+            }
+        }
 
         /// <summary>
         /// How long the server waits after each kilobyte of a package, to slow downloads down.

@@ -46,9 +46,9 @@ namespace DSA.Tests
         {
             var details = ServiceFixture.Dsa.GetLastScanDetails();
 
-            Assert.Equal(2, details.NumberUpdatesAvailable);
+            Assert.Equal(5, details.NumberUpdatesAvailable);
             Assert.True(DateTime.UtcNow - details.LastScanTime.Value.ToUniversalTime() < TimeSpan.FromMinutes(5));
-            Assert.Contains("type=\"string\">2</value>", Settings);
+            Assert.Contains("type=\"string\">5</value>", Settings);
         }
 
         [Fact]
@@ -57,7 +57,7 @@ namespace DSA.Tests
             var result = ServiceFixture.External.GetProductsAndDownloads("en", "US");
 
             Assert.True(result.Success);
-            Assert.Equal(new uint[] { 101, 102 }, result.Devices.Select(d => d.Id).OrderBy(id => id));
+            Assert.Equal(new uint[] { 101, 102, 104, 105, 106 }, result.Devices.Select(d => d.Id).OrderBy(id => id));
             var graphics = result.Devices.Single(d => d.Id == 101);
             Assert.Equal("Discrete Graphics", graphics.Name);
             Assert.Equal("Graphics", graphics.Category);

@@ -11,5 +11,7 @@ namespace DSAServiceCore.Interfaces
         string GetRebarConfiguration();
 
         List<AvailableUpdate> GetUpdates();
+
+        DsaVersionInfo GetDsaVersion();
     }
 }

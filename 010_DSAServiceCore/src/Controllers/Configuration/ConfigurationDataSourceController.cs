@@ -13,6 +13,7 @@ namespace DSAServiceCore.Controllers.Configuration
     {
         private const string REBAR_ENTRY = "Rebar.json";
         private const string UPDATES_ENTRY = "Updates.json";
+        private const string DSA_VERSION_ENTRY = "DsaVersion.json";
 
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
@@ -46,6 +47,14 @@ namespace DSAServiceCore.Controllers.Configuration
             }
 
             return updates;
+        }
+
+        /// <summary>
+        /// The newest published DSA version and the relative URL of its installer.
+        /// </summary>
+        public DsaVersionInfo GetDsaVersion()
+        {
+            return JsonSerializer.Deserialize<DsaVersionInfo>(_zip.ReadEntryText(DSA_VERSION_ENTRY), Options);
         }
     }
 }

@@ -3,6 +3,7 @@ namespace DSAServiceCore.Controllers.Session
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -18,6 +19,8 @@ namespace DSAServiceCore.Controllers.Session
     {
         private readonly ConcurrentDictionary<int, DownloadProgress> _downloads = new ConcurrentDictionary<int, DownloadProgress>();
         private readonly ConcurrentDictionary<int, CancellationTokenSource> _downloadCancellations = new ConcurrentDictionary<int, CancellationTokenSource>();
+        private readonly ConcurrentDictionary<int, InstallProgress> _installs = new ConcurrentDictionary<int, InstallProgress>();
+        private readonly ConcurrentDictionary<int, int> _installerIds = new ConcurrentDictionary<int, int>();
 
         /// <summary>
         /// The update of the last scan with that id, or null.
@@ -60,9 +63,201 @@ namespace DSAServiceCore.Controllers.Session
 
         public bool IsDownloadKnown(int updateId) => _downloads.ContainsKey(updateId);
 
-        public Task<Dictionary<int, InstallProgress>> GetInstallProgressExternalApi() => throw new NotImplementedException();
+        public Task<Dictionary<int, InstallProgress>> GetInstallProgressExternalApi() =>
+            Task.FromResult(_installs.ToDictionary(i => i.Key, i => i.Value));
 
-        public InstallDetail GetInstallDetail(int updateId) => throw new NotImplementedException();
+        public bool IsInstallKnown(int updateId) => _installs.ContainsKey(updateId);
+
+        /// <summary>
+        /// True for an update of the last scan whose package is in the download directory.
+        /// </summary>
+        public bool IsDownloaded(int updateId)
+        {
+            AvailableUpdate update = GetAvailableUpdate(updateId);
+            return update?.FileName != null && File.Exists(Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName));
+        }
+
+        /// <summary>
+        /// What the helper needs to start a downloaded update's installer; null for an unknown or
+        /// not downloaded update.
+        /// </summary>
+        public InstallDetail GetInstallDetail(int updateId)
+        {
+            AvailableUpdate update = IsDownloaded(updateId) ? GetAvailableUpdate(updateId) : null;
+            return update == null ? null : new InstallDetail
+            {
+                FileHash = update.FileHash,
+                FileHashSha1 = update.FileHashSha1,
+                FileName = update.FileName,
+                FileSize = update.FileSize,
+                FileUrl = update.DownloadUrl,
+                FirstHardwareId = update.HardwareIds.FirstOrDefault(),
+                FromIntegrationBridge = false,
+                InstallOptions = update.InstallOptions
+            };
+        }
+
+        /// <summary>
+        /// Installs each update in the background through the helper's install command.
+        /// </summary>
+        public Task StartInstalls(IEnumerable<AvailableUpdate> updates)
+        {
+            foreach (AvailableUpdate update in updates)
+            {
+                var progress = new InstallProgress { Status = InstallStatus.Installing };
+                _installs[update.Id] = progress;
+                Task.Run(() => InstallAsync(update, progress));
+            }
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Cancels that install, or every install when the id is null, by ending its installer.
+        /// </summary>
+        public Task CancelInstalls(int? updateId)
+        {
+            foreach (var install in _installs.Where(i => (updateId == null || i.Key == updateId) && i.Value.Status == InstallStatus.Installing))
+            {
+                install.Value.Status = InstallStatus.Cancelled;
+                if (_installerIds.TryGetValue(install.Key, out int installerId))
+                {
+                    EndInstaller(installerId);
+                }
+            }
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The installer's process id from the helper's exit code, pid*10+1 (or pid*10 when the
+        /// helper restarted itself elevated); null when the helper failed. Where exit codes keep
+        /// only their low 8 bits (Linux), the installer is the running process whose id gives
+        /// those bits and whose command line names the package.
+        /// </summary>
+        public static int? FindInstaller(int exitCode, string package)
+        {
+            if (exitCode < 0)
+            {
+                return null;
+            }
+
+            if (exitCode > 0xFF || Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                return exitCode / 10;
+            }
+
+            foreach (Process process in Process.GetProcesses())
+            {
+                int low = (process.Id * 10) & 0xFF;
+                string commandLine = ReadProcFile(process.Id, "cmdline");
+                if ((low == exitCode || ((low + 1) & 0xFF) == exitCode) && commandLine != null && commandLine.Contains(package))
+                {
+                    return process.Id;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Polled by id: the service cannot wait on a process that is not its own child. A process
+        /// that has ended but not been reaped (Linux) counts as gone.
+        /// </summary>
+        public static bool IsRunning(int processId)
+        {
+            try
+            {
+                using (Process.GetProcessById(processId))
+                {
+                }
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+
+            string stat = ReadProcFile(processId, "stat");
+            return stat == null || stat.Substring(stat.LastIndexOf(')') + 2, 1) != "Z";
+        }
+
+        private static string ReadProcFile(int processId, string name)
+        {
+            try
+            {
+                return File.ReadAllText($"/proc/{processId}/{name}");
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        private static void EndInstaller(int installerId)
+        {
+            try
+            {
+                using (Process installer = Process.GetProcessById(installerId))
+                {
+                    installer.Kill();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Runs the helper, follows the installer to its end and rescans: the install succeeded
+        /// when no device still needs the update. Every finished install goes into the history.
+        /// </summary>
+        private async Task InstallAsync(AvailableUpdate update, InstallProgress progress)
+        {
+            try
+            {
+                int exitCode = DsaApp.ServiceHelper.Install(update.Id);
+                string package = Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName);
+                int installerId = FindInstaller(exitCode, package) ?? throw new InvalidOperationException($"Helper exited with {exitCode}");
+                _installerIds[update.Id] = installerId;
+                _logging.TraceInformation($"Installer of update {update.Id} is process {installerId}", GetType(), nameof(InstallAsync));
+                if (progress.Status == InstallStatus.Cancelled)
+                {
+                    EndInstaller(installerId);
+                }
+
+                while (IsRunning(installerId))
+                {
+                    await Task.Delay(500);
+                }
+
+                if (progress.Status != InstallStatus.Cancelled)
+                {
+                    ScanResults results = await ScanAsync();
+                    bool stillNeeded = results.DevicesAndDrivers.Categories.Values.SelectMany(c => c.Devices).Any(d => d.UpdateIds.Contains(update.Id));
+                    progress.Status = stillNeeded ? InstallStatus.Failed : InstallStatus.Installed;
+                }
+            }
+            catch (Exception e)
+            {
+                if (progress.Status != InstallStatus.Cancelled)
+                {
+                    progress.Status = InstallStatus.Failed;
+                }
+
+                _logging.TraceError($"Install of update {update.Id} failed", e, GetType(), nameof(InstallAsync));
+            }
+
+            _installerIds.TryRemove(update.Id, out _);
+            _logging.TraceInformation($"Install of update {update.Id}: {progress.Status}", GetType(), nameof(InstallAsync));
+            DsaApp.InstallHistory?.Add(new InstallHistoryEntry
+            {
+                UpdateId = update.Id,
+                Name = update.Name,
+                Version = update.Version,
+                Status = progress.Status.ToString(),
+                Time = DateTime.UtcNow
+            });
+        }
 
         /// <summary>
         /// Downloads into a .partial file that becomes the package once complete, so a package in
