@@ -56,7 +56,16 @@ namespace DSA.Tests
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             long logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
             _service = Process.Start(start);
-            WaitForLog("Scan found", logStart);
+            try
+            {
+                WaitForLog("Scan found", logStart);
+            }
+            catch
+            {
+                _service.Kill();
+                _service.WaitForExit();
+                throw;
+            }
         }
 
         /// <summary>
@@ -71,7 +80,10 @@ namespace DSA.Tests
         public void Stop()
         {
             Signal("TERM");
-            _service.WaitForExit(20000);
+            if (!_service.WaitForExit(20000))
+            {
+                _service.Kill();
+            }
         }
 
         /// <summary>

@@ -93,7 +93,8 @@ namespace DSA.Tests
                 string original = TestEnvironment.DsaDirectory;
                 string newFolder = Path.Combine(TestEnvironment.Root, "moved");
                 Directory.CreateDirectory(Path.Combine(newFolder, "DSA", "Data"));
-                File.WriteAllText(Path.Combine(newFolder, "DSA", "Data", "InstallHistory.json"), "[]");
+                File.WriteAllText(Path.Combine(newFolder, "DSA", "Data", "clash.txt"), "new");
+                File.WriteAllText(Path.Combine(original, "Data", "clash.txt"), "old");
 
                 ServiceFixture.Dsa.AddEventNotification(EventNotificationTypes.ScanCompleted);
                 Assert.Equal(@"{""EventNotification"":""ScanCompleted""}", Receive(socket));
@@ -107,16 +108,23 @@ namespace DSA.Tests
                 ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, "/" + new string('a', 300));
                 Assert.Contains(@"""ErrorCode"":""InvalidDirectory""", Receive(socket));
 
-                ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, newFolder);
-                Assert.Contains(@"""Folder"":""" + Path.Combine(newFolder, "DSA") + @"""", Receive(socket));
-                SpinWait.SpinUntil(() => File.Exists(Path.Combine(newFolder, "DSA", "Data", "InstallHistory.json.001")), 10000);
-                Assert.True(File.Exists(Path.Combine(newFolder, "DSA", "ServiceLogs", "DSAService.log.001")));
-                Assert.False(File.Exists(Path.Combine(original, "Data", "InstallHistory.json")));
+                try
+                {
+                    ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, newFolder);
+                    Assert.Contains(@"""Folder"":""" + Path.Combine(newFolder, "DSA") + @"""", Receive(socket));
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(newFolder, "DSA", "ServiceLogs", "DSAService.log.001")), 10000));
+                    Assert.Equal("old", File.ReadAllText(Path.Combine(newFolder, "DSA", "Data", "clash.txt.001")));
+                    Assert.False(File.Exists(Path.Combine(original, "Data", "clash.txt")));
+                }
+                finally
+                {
+                    // Moving back restores the tree the other tests use; the unchanged folder sends nothing.
+                    ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, original);
+                    Assert.Contains(@"""Folder"":""" + original + @"""", Receive(socket));
+                    SpinWait.SpinUntil(() => File.Exists(Path.Combine(original, "ServiceLogs", "DSAService.log.001")) &&
+                        !Directory.EnumerateFiles(Path.Combine(newFolder, "DSA", "Downloads")).Any(), 10000);
+                }
 
-                // Moving back restores the tree the other tests use; the unchanged folder sends nothing.
-                ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, original);
-                Assert.Contains(@"""Folder"":""" + original + @"""", Receive(socket));
-                SpinWait.SpinUntil(() => File.Exists(Path.Combine(original, "ServiceLogs", "DSAService.log.001")), 10000);
                 ServiceFixture.Dsa.OpenFolderDialogResult(SelectFolderResult.Success, original);
                 ServiceFixture.Dsa.AddEventNotification(EventNotificationTypes.ScanStarted);
                 Assert.Contains("ScanStarted", Receive(socket));

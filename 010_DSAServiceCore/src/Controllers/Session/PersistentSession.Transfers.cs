@@ -133,7 +133,7 @@ namespace DSAServiceCore.Controllers.Session
         /// The installer's process id from the helper's exit code, pid*10+1 (or pid*10 when the
         /// helper restarted itself elevated); null when the helper failed. Where exit codes keep
         /// only their low 8 bits (Linux), the installer is the running process whose id gives
-        /// those bits and whose command line names the package.
+        /// those bits and whose command line names the package; null when none is running.
         /// </summary>
         public static int? FindInstaller(int exitCode, string package)
         {
@@ -215,19 +215,29 @@ namespace DSAServiceCore.Controllers.Session
         {
             try
             {
+                // The helper's -1 arrives as 255 where exit codes keep 8 bits.
                 int exitCode = DsaApp.ServiceHelper.Install(update.Id);
-                string package = Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName);
-                int installerId = FindInstaller(exitCode, package) ?? throw new InvalidOperationException($"Helper exited with {exitCode}");
-                _installerIds[update.Id] = installerId;
-                _logging.TraceInformation($"Installer of update {update.Id} is process {installerId}", GetType(), nameof(InstallAsync));
-                if (progress.Status == InstallStatus.Cancelled)
+                if (exitCode < 0 || exitCode == 0xFF)
                 {
-                    EndInstaller(installerId);
+                    throw new InvalidOperationException($"Helper exited with {exitCode}");
                 }
 
-                while (IsRunning(installerId))
+                // Not finding the installer there means it has already ended; the rescan decides.
+                string package = Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName);
+                int? installerId = FindInstaller(exitCode, package);
+                _logging.TraceInformation($"Installer of update {update.Id} is process {installerId}", GetType(), nameof(InstallAsync));
+                if (installerId != null)
                 {
-                    await Task.Delay(500);
+                    _installerIds[update.Id] = installerId.Value;
+                    if (progress.Status == InstallStatus.Cancelled)
+                    {
+                        EndInstaller(installerId.Value);
+                    }
+
+                    while (IsRunning(installerId.Value))
+                    {
+                        await Task.Delay(500);
+                    }
                 }
 
                 if (progress.Status != InstallStatus.Cancelled)
