@@ -54,6 +54,7 @@ namespace DSA.Tests
                 WorkingDirectory = bin
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["TMPDIR"] = Path.Combine(TestEnvironment.Root, "tmp");
             long logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
             _service = Process.Start(start);
             try

@@ -11,9 +11,12 @@ namespace DSA.Tests
             Global.Registry.SetStringValue(RegistryHive.LocalMachine, SettingsReadController.SettingsKey, name, value);
 
         [Fact]
-        public void InvalidDirectoryFallsBackAndSignalsPauseContinueAndStop()
+        public void InvalidDirectoryFallsBackCopiesInstallerLogsAndSignalsPauseContinueAndStop()
         {
             TestEnvironment.Init();
+            Directory.CreateDirectory(Path.Combine(TestEnvironment.Root, "tmp"));
+            File.WriteAllText(Path.Combine(TestEnvironment.Root, "tmp", "DSAInstaller_20261214.log"), "installer log");
+            File.WriteAllText(Path.Combine(TestEnvironment.Root, "tmp", "other.log"), "");
             SetSetting("DsaDirectory", "not/a/full/path");
             try
             {
@@ -24,6 +27,9 @@ namespace DSA.Tests
                     Assert.Contains("DsaDirectoryFallback\"\ntype=\"string\">True", settings);
                     long from = new FileInfo(ServiceFixture.ServiceLog).Length;
                     Assert.Empty(ServiceFixture.External.DownloadProgress(0));
+                    string installsLogs = Path.Combine(TestEnvironment.DsaDirectory, "InstallsLogs");
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(Path.Combine(installsLogs, "DSAInstaller_20261214.log")), 10000));
+                    Assert.False(File.Exists(Path.Combine(installsLogs, "other.log")));
 
                     service.Signal("USR1");
                     ServiceFixture.WaitForLog("Service paused", from);

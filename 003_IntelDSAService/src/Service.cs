@@ -472,8 +472,8 @@ namespace Intel.DSA.Service
                 // installer entry in the log is sent.
                 if (!string.IsNullOrEmpty(value))
                 {
-                    // The value is parsed with the current culture, matching the culture-dependent
-                    // ToString used when it was written.
+                    // Written in round-trip form so that sub-second event times survive; older
+                    // culture-dependent values parse with the current culture too.
                     timestamp = Convert.ToDateTime(value);
                 }
 
@@ -501,7 +501,7 @@ namespace Intel.DSA.Service
                 // Update the last event timestamp
                 registryController.SetStringValue(RegistryHive.LocalMachine,
                     @"Software\Intel\Driver and Support Assistant", INSTALL_EVENT_REGISTRY_NAME,
-                    eventTimeStamp.ToString());
+                    eventTimeStamp.ToString("o"));
             }
             catch (Exception e)
             {

@@ -45,8 +45,8 @@ namespace Intel.DSA.Service
                 var bundleCachedInstallerFilenames = new List<string>();
                 var bundleProviderKeys = new List<Guid>();
 
-                // Fills both lists in step: each match adds one cache directory and one provider
-                // key, so the lists stay equal in length.
+                // Fills both lists in step: each match adds one cached installer path and one
+                // provider key, so the lists stay equal in length.
                 FindBadOldIdsaInstalls(bundleCachedInstallerFilenames, bundleProviderKeys);
 
                 // With no bad bundle found there is nothing to clean, and
@@ -67,7 +67,7 @@ namespace Intel.DSA.Service
                 // source of productGuids and packageInstallDirectories.
                 DeleteIdsaInstallerDependenciesRegistryKeys(bundleProviderKeys, productGuids, packageInstallDirectories);
 
-                // Copy & convert each Guid to a dash-delimited string to resemble registry key subkey names.
+                // Copy & convert each Guid to its packed form, the name of its Products registry key.
                 var modifiedProductGuids = ConvertProductGuids(productGuids);
 
                 // Products may be keyed at either of these. As of this writing, we see it in both in the 64-bit Windows
@@ -80,8 +80,8 @@ namespace Intel.DSA.Service
                 // This is likely needed to avoid errors with the next IDSA install indicating "IDSA already installed".
                 DeleteUninstallRegistryKeys(bundleProviderKeys, productGuids);
 
-                // Deletes the parent of each cache directory; the next step reads the first cache
-                // path itself, not the directory, so a deletion here doesn't prevent it.
+                // Deletes the bundle cache folder that holds each cached installer; the next step
+                // only reads the first cache path as text, so a deletion here doesn't prevent it.
                 DeleteBundlePackageCacheDirectories(bundleCachedInstallerFilenames);
                 // Safe to reach only because the early return guarantees at least one cache path.
                 DeleteInstallerPackageCacheDirectories(packageInstallDirectories, bundleCachedInstallerFilenames);
@@ -126,7 +126,7 @@ namespace Intel.DSA.Service
                                     var bundleCachePath = productKey.GetValue("BundleCachePath") as string;
                                     // A null BundleCachePath gives a null entry here; later steps
                                     // catch the resulting exceptions per entry.
-                                    bundleCachedInstallerFilenames.Add(Path.GetDirectoryName(bundleCachePath));
+                                    bundleCachedInstallerFilenames.Add(bundleCachePath);
                                     var providerKey = productKey.GetValue("BundleProviderKey") as string;
                                     // new Guid(null) throws, so a bundle without BundleProviderKey
                                     // is dropped after its cache path was already added.
@@ -150,7 +150,7 @@ namespace Intel.DSA.Service
                                                 IsBadInstall(productKey.GetValue("BundleVersion") as string))
                                             {
                                                 var bundleCachePath = productKey.GetValue("BundleCachePath") as string;
-                                                bundleCachedInstallerFilenames.Add(Path.GetDirectoryName(bundleCachePath));
+                                                bundleCachedInstallerFilenames.Add(bundleCachePath);
 
                                                 var providerKey = productKey.GetValue("BundleProviderKey") as string;
                                                 bundleProviderKeys.Add(new Guid(providerKey));
@@ -239,8 +239,9 @@ namespace Intel.DSA.Service
                             foreach (var subKeyName in dependencyKey.GetSubKeyNames())
                             {
                                 // Only the "Dependents" subkey is inspected; the loop ends after
-                                // it.
-                                if (subKeyName != "Dependents")
+                                // it. Registry names are case-insensitive (Mono's registry returns
+                                // them lower-cased).
+                                if (!string.Equals(subKeyName, "Dependents", StringComparison.OrdinalIgnoreCase))
                                 {
                                     continue;
                                 }
@@ -347,13 +348,13 @@ namespace Intel.DSA.Service
         private void DeleteProductsRegistryKeys(RegistryHive hive, string productsKeyName,
             List<string> modifiedProductGuids)
         {
-            // Product keys use the packed Guid form, so matching is by exact string against the
-            // converted list.
+            // Product keys use the packed Guid form; registry names are case-insensitive, so
+            // matching against the converted list ignores case.
             using (var productsKey = _registry.GetRegistryKey(hive, productsKeyName, false, true))
             {
                 foreach (var subKeyName in productsKey.GetSubKeyNames())
                 {
-                    if (!modifiedProductGuids.Contains(subKeyName))
+                    if (!modifiedProductGuids.Contains(subKeyName, StringComparer.OrdinalIgnoreCase))
                     {
                         continue;
                     }
@@ -412,8 +413,8 @@ namespace Intel.DSA.Service
             {
                 try
                 {
-                    // Path is a cache directory, so this removes the directory one level above it
-                    // with everything inside.
+                    // Path is the cached installer, so this removes the bundle cache folder that
+                    // holds it with everything inside.
                     var parent = Directory.GetParent(bundleCachedInstallerFilename).FullName;
                     _logging.TraceInformation("Deleting bundle cache directory.", GetType(),
                         "DeleteBundlePackageCacheDirectories");
@@ -462,30 +463,32 @@ namespace Intel.DSA.Service
                    version == "19.6.26.4";
         }
 
-        // Copy & convert each Guid to a dash-delimited string to resemble registry key subkey names.
+        // Copy & convert each Guid to its packed form to match the Products registry key names.
         private static List<string> ConvertProductGuids(List<Guid> productGuids)
         {
             return productGuids.Select(CreateModifiedProductGuid).ToList();
         }
 
         /// <summary>
-        /// Reverses each dash-separated group, e.g. 30375e21-4c09-4217-b470-7b0d7793b73b becomes
-        /// 12e57303-90c4-7124-074b-b37b3977d0b7. Lowercase is kept, and the last two groups are
-        /// reversed whole rather than per byte.
+        /// The packed product code: the first three groups reversed, the two characters of each
+        /// of the last eight bytes swapped, no dashes, upper case; e.g.
+        /// 30375e21-4c09-4217-b470-7b0d7793b73b becomes 12E5730390C471244B07B7D077397BB3.
         /// </summary>
         private static string CreateModifiedProductGuid(Guid productGuid)
         {
             // Example Guid: 30375e21-4c09-4217-b470-7b0d7793b73b
-            var productGuidStrings = productGuid.ToString("D").Split('-');
-            // 36 characters plus the trailing dash before it is removed.
-            var sb = new StringBuilder(37);
-            foreach (var productGuidString in productGuidStrings)
+            var productGuidStrings = productGuid.ToString("D").ToUpperInvariant().Split('-');
+            var sb = new StringBuilder(32);
+            for (var group = 0; group < 3; group++)
             {
-                sb.Append($"{new string(productGuidString.Reverse().ToArray())}-");
+                sb.Append(new string(productGuidStrings[group].Reverse().ToArray()));
             }
 
-            // Remove trailing '-'
-            sb.Remove(sb.Length - 1, 1);
+            var lastBytes = productGuidStrings[3] + productGuidStrings[4];
+            for (var i = 0; i < lastBytes.Length; i += 2)
+            {
+                sb.Append(lastBytes[i + 1]).Append(lastBytes[i]);
+            }
 
             return sb.ToString();
         }

@@ -32,9 +32,14 @@ namespace DriverPackage
             var devices = ((ArrayList)machine["Devices"]).Cast<Dictionary<string, object>>()
                 .Where(d => ((ArrayList)d["HardwareIds"]).Cast<string>().Any(id => string.Equals(id.Replace("\\", ""), hardwareId, StringComparison.OrdinalIgnoreCase)))
                 .ToList();
+            if (devices.Count == 0)
+            {
+                return 1;
+            }
+
             devices.ForEach(d => d["DriverVersion"] = args[1]);
             File.WriteAllText(path, serializer.Serialize(machine));
-            return devices.Count > 0 ? 0 : 1;
+            return 0;
         }
     }
 }

@@ -98,16 +98,20 @@ namespace DSAServiceCore.Controllers.Session
         }
 
         /// <summary>
-        /// Installs each update in the background through the helper's install command.
+        /// Installs the updates one after another in the background, each through the helper's
+        /// install command; installers do not run side by side.
         /// </summary>
         public Task StartInstalls(IEnumerable<AvailableUpdate> updates)
         {
-            foreach (AvailableUpdate update in updates)
+            var queue = updates.Select(update => (update, progress: new InstallProgress { Status = InstallStatus.Installing })).ToList();
+            queue.ForEach(install => _installs[install.update.Id] = install.progress);
+            Task.Run(async () =>
             {
-                var progress = new InstallProgress { Status = InstallStatus.Installing };
-                _installs[update.Id] = progress;
-                Task.Run(() => InstallAsync(update, progress));
-            }
+                foreach (var (update, progress) in queue)
+                {
+                    await InstallAsync(update, progress);
+                }
+            });
 
             return Task.CompletedTask;
         }
@@ -215,6 +219,12 @@ namespace DSAServiceCore.Controllers.Session
         {
             try
             {
+                // An install cancelled while it waited for its turn does not start.
+                if (progress.Status == InstallStatus.Cancelled)
+                {
+                    throw new OperationCanceledException($"Install of update {update.Id} cancelled before it started");
+                }
+
                 // The helper's -1 arrives as 255 where exit codes keep 8 bits.
                 int exitCode = DsaApp.ServiceHelper.Install(update.Id);
                 if (exitCode < 0 || exitCode == 0xFF)
