@@ -13,12 +13,12 @@ namespace DSA.Tests
 
         private static string AdminLog => Path.Combine(TestEnvironment.DsaDirectory, "LocalLogs", "ServiceHelperAdmin.log");
 
-        private static (int ExitCode, string Log, string Stubs) Helper(string registry, params string[] args)
+        private static (int ExitCode, string Log, string Stubs) Helper(string[] environment, params string[] args)
         {
             TestEnvironment.Init();
             File.Delete(AdminLog);
             File.Delete(TestEnvironment.StubLog);
-            int exitCode = TestEnvironment.RunWith(registry, "DSAServiceHelper.exe", args).ExitCode;
+            int exitCode = TestEnvironment.RunWith(environment, "DSAServiceHelper.exe", args).ExitCode;
             return (exitCode, File.Exists(AdminLog) ? File.ReadAllText(AdminLog) : null,
                 File.Exists(TestEnvironment.StubLog) ? File.ReadAllText(TestEnvironment.StubLog) : "");
         }
@@ -39,7 +39,7 @@ namespace DSA.Tests
             Assert.StartsWith("DSATray", stubs);
             Assert.Contains("with arguments: installstartup", log);
 
-            var (exitCode, _, stubsWithoutDotNet) = Helper(TestEnvironment.RegistryWithout(NoDotNet), "installstartup");
+            var (exitCode, _, stubsWithoutDotNet) = Helper(new[] { "MONO_REGISTRY_PATH=" + TestEnvironment.RegistryWithout(NoDotNet) }, "installstartup");
             Assert.Equal(0, exitCode);
             Assert.Equal("DSATray", stubsWithoutDotNet.Trim());
         }
@@ -52,6 +52,18 @@ namespace DSA.Tests
             int pid = int.Parse(stubs.Split(' ')[1]);
             Assert.Equal(pid & 0xFF, exitCode);
             Assert.Contains($"Exiting with exit code {pid}", log);
+        }
+
+        [Fact]
+        public void CommandsRunWithoutALogWhenTheLogCannotBeOpened()
+        {
+            string notADirectory = Path.Combine(TestEnvironment.Root, "file");
+            File.WriteAllText(notADirectory, "");
+
+            var (exitCode, log, stubs) = Helper(new[] { "ProgramData=" + notADirectory }, "openicip");
+
+            Assert.Equal(int.Parse(stubs.Split(' ')[1]) & 0xFF, exitCode);
+            Assert.Null(log);
         }
 
         [Fact]
@@ -101,7 +113,7 @@ namespace DSA.Tests
             Assert.Equal(255, exitCode);
             Assert.Contains("Invalid command bogus", log);
 
-            var (noDotNetExit, noDotNetLog, stubs) = Helper(TestEnvironment.RegistryWithout(NoDotNet), "openicip");
+            var (noDotNetExit, noDotNetLog, stubs) = Helper(new[] { "MONO_REGISTRY_PATH=" + TestEnvironment.RegistryWithout(NoDotNet) }, "openicip");
             Assert.Equal(255, noDotNetExit);
             Assert.Equal("", stubs);
             Assert.Contains("with arguments: openicip", noDotNetLog);
