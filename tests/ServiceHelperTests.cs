@@ -60,7 +60,8 @@ namespace DSA.Tests
             string notADirectory = Path.Combine(TestEnvironment.Root, "file");
             File.WriteAllText(notADirectory, "");
 
-            var (exitCode, log, stubs) = Helper(new[] { "ProgramData=" + notADirectory }, "openicip");
+            string registry = TestEnvironment.RegistryWithout(Path.Combine("LocalMachine", "software", "microsoft", "windows nt"));
+            var (exitCode, log, stubs) = Helper(new[] { "ProgramData=" + notADirectory, "MONO_REGISTRY_PATH=" + registry }, "openicip");
 
             Assert.Equal(int.Parse(stubs.Split(' ')[1]) & 0xFF, exitCode);
             Assert.Null(log);

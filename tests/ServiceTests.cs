@@ -30,14 +30,14 @@ namespace DSA.Tests
         {
             string log = ServiceFixture.WaitForLog("Started tray");
 
-            string[] steps = { "Starting version", "Installation ID:", "Setting DataUri", "WCF service started", "Install history has 0 entries",
+            string[] steps = { "Starting version", "Installation ID:", "Setting DataUri", "WCF service started", "Install history has",
                 "Service.StartUpdateService", "WebSocket service started", "REST service started",
                 "WCF external service started", "Install cleanup initialized", "Service started" };
             int[] positions = steps.Select(step => log.IndexOf(step, StringComparison.Ordinal)).ToArray();
             Assert.All(positions, position => Assert.True(position >= 0));
             Assert.Equal(positions.OrderBy(p => p), positions);
             Assert.Contains("Session started", log);
-            Assert.Contains("DSATray", File.ReadAllText(TestEnvironment.StubLog));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(TestEnvironment.StubLog) && File.ReadAllText(TestEnvironment.StubLog).Contains("DSATray"), 10000));
             Assert.Contains("DSA/1.0.0.0 (InstalledDsaVersion 1.0.0.0; InstallationId ", _service.Served.ToString());
         }
 

@@ -225,14 +225,14 @@ namespace DSAServiceCore.Controllers.Session
                     throw new OperationCanceledException($"Install of update {update.Id} cancelled before it started");
                 }
 
-                // The helper's -1 arrives as 255 where exit codes keep 8 bits.
                 int exitCode = DsaApp.ServiceHelper.Install(update.Id);
-                if (exitCode < 0 || exitCode == 0xFF)
+                if (exitCode < 0)
                 {
                     throw new InvalidOperationException($"Helper exited with {exitCode}");
                 }
 
-                // Not finding the installer there means it has already ended; the rescan decides.
+                // No running installer means it has already ended, or the helper failed (its -1
+                // arrives as 255 where exit codes keep 8 bits); the rescan decides.
                 string package = Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName);
                 int? installerId = FindInstaller(exitCode, package);
                 _logging.TraceInformation($"Installer of update {update.Id} is process {installerId}", GetType(), nameof(InstallAsync));
