@@ -13,7 +13,7 @@ namespace DSACoreInterop
     /// </summary>
     public class Machine
     {
-        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true, WriteIndented = true };
+        private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
         public List<Device> Devices { get; set; } = new List<Device>();
 
@@ -33,11 +33,6 @@ namespace DSACoreInterop
         public static Machine Load()
         {
             return JsonSerializer.Deserialize<Machine>(File.ReadAllText(DescriptionPath), Options);
-        }
-
-        public void Save()
-        {
-            File.WriteAllText(DescriptionPath, JsonSerializer.Serialize(this, Options));
         }
     }
 

@@ -26,7 +26,7 @@ namespace DSAServiceCore.Controllers
             File.WriteAllBytes(path, content);
         }
 
-        public static string GetCachePath(Uri uri)
+        private static string GetCachePath(Uri uri)
         {
             using (SHA256 sha = SHA256.Create())
             {
