@@ -36,7 +36,12 @@ namespace DSA.Tests
 
         public string DataUri { get; }
 
-        public static string ServiceLog => Path.Combine(TestEnvironment.DsaDirectory, "ServiceLogs", "DSAService.log");
+        /// <summary>
+        /// The DSA directory the service is expected to use.
+        /// </summary>
+        public static string DsaDirectory { get; set; } = TestEnvironment.DsaDirectory;
+
+        public static string ServiceLog => Path.Combine(DsaDirectory, "ServiceLogs", "DSAService.log");
 
         public static T Client<T>(string address) =>
             new ChannelFactory<T>(new BasicHttpBinding(), new EndpointAddress(address)).CreateChannel();

@@ -47,5 +47,29 @@ namespace DSA.Tests
                 SetSetting("DsaDirectoryFallback", "False");
             }
         }
+
+        [Fact]
+        public void ConfiguredDirectoryGetsItsDsaFolderAndKeepsIt()
+        {
+            TestEnvironment.Init();
+            string configured = Path.Combine(TestEnvironment.Root, "Configured");
+            SetSetting("DsaDirectory", configured);
+            ServiceFixture.DsaDirectory = Path.Combine(configured, "DSA");
+            try
+            {
+                using (new ServiceFixture())
+                {
+                    string settings = File.ReadAllText(Path.Combine(TestEnvironment.Root, "registry", "LocalMachine", "software", "intel",
+                        "driver and support assistant", "values.xml"));
+                    Assert.Contains($"DsaDirectory\"\ntype=\"string\">{ServiceFixture.DsaDirectory}<", settings);
+                }
+            }
+            finally
+            {
+                ServiceFixture.DsaDirectory = TestEnvironment.DsaDirectory;
+                SetSetting("DsaDirectory", TestEnvironment.DsaDirectory);
+                SetSetting("DsaDirectoryFallback", "False");
+            }
+        }
     }
 }
