@@ -22,8 +22,7 @@ namespace DSA.Tests
             {
                 using (var service = new ServiceFixture())
                 {
-                    string settings = File.ReadAllText(Path.Combine(TestEnvironment.Root, "registry", "LocalMachine", "software", "intel",
-                        "driver and support assistant", "values.xml"));
+                    string settings = TestEnvironment.Settings;
                     Assert.Contains("DsaDirectoryFallback\"\ntype=\"string\">True", settings);
                     long from = new FileInfo(ServiceFixture.ServiceLog).Length;
                     Assert.Empty(ServiceFixture.External.DownloadProgress(0));
@@ -59,8 +58,7 @@ namespace DSA.Tests
             {
                 using (new ServiceFixture())
                 {
-                    string settings = File.ReadAllText(Path.Combine(TestEnvironment.Root, "registry", "LocalMachine", "software", "intel",
-                        "driver and support assistant", "values.xml"));
+                    string settings = TestEnvironment.Settings;
                     Assert.Contains($"DsaDirectory\"\ntype=\"string\">{ServiceFixture.DsaDirectory}<", settings);
                 }
             }

@@ -22,9 +22,6 @@ namespace DSA.Tests
             _service = service;
         }
 
-        private static string Settings => File.ReadAllText(Path.Combine(TestEnvironment.Root, "registry", "LocalMachine", "software", "intel",
-            "driver and support assistant", "values.xml"));
-
         [Fact]
         public void StartRunsEveryStepInOrder()
         {
@@ -48,7 +45,7 @@ namespace DSA.Tests
 
             Assert.Equal(5, details.NumberUpdatesAvailable);
             Assert.True(DateTime.UtcNow - details.LastScanTime.Value.ToUniversalTime() < TimeSpan.FromMinutes(5));
-            Assert.Contains("type=\"string\">5</value>", Settings);
+            Assert.Contains("type=\"string\">5</value>", TestEnvironment.Settings);
         }
 
         [Fact]
@@ -80,7 +77,7 @@ namespace DSA.Tests
             ServiceFixture.Dsa.SetSystemDefaultLanguage("fr-FR");
             ServiceFixture.Dsa.SetSystemDefaultLanguage("xx-YY");
 
-            Assert.Contains(">fr_FR</value>", Settings);
+            Assert.Contains(">fr_FR</value>", TestEnvironment.Settings);
             ServiceFixture.WaitForLog("Unsupported culture 'xx-YY'");
         }
 
