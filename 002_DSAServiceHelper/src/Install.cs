@@ -15,12 +15,13 @@ namespace DSAServiceHelper
     internal class Install
     {
         private readonly ILogging _logging;
-        private readonly ITelemetry _telemetry;
 
+        /// <summary>
+        /// Failures reach the caller as exceptions, which it logs and records itself.
+        /// </summary>
         public Install(ILogging logging, ITelemetry telemetry)
         {
             _logging = logging;
-            _telemetry = telemetry;
         }
 
         /// <summary>

@@ -14,17 +14,15 @@ namespace DSAServiceCore.Controllers
     {
         private readonly object _lock = new object();
         private readonly ILogging _logging;
-        private readonly ITelemetry _telemetry;
-        private readonly ILocalization _localization;
+        private List<InstallHistoryEntry> _entries = new List<InstallHistoryEntry>();
 
+        /// <summary>
+        /// Only the log is used: the history holds no localized text and reports no telemetry.
+        /// </summary>
         public InstallHistoryController(ILogging logging, ITelemetry telemetry, ILocalization localization)
         {
             _logging = logging;
-            _telemetry = telemetry;
-            _localization = localization;
         }
-
-        public List<InstallHistoryEntry> Entries { get; private set; } = new List<InstallHistoryEntry>();
 
         private static string HistoryFile => Path.Combine(new SettingsReadController().GetDsaDataDirectory(), "InstallHistory.json");
 
@@ -34,10 +32,10 @@ namespace DSAServiceCore.Controllers
             {
                 if (File.Exists(HistoryFile))
                 {
-                    Entries = JsonSerializer.Deserialize<List<InstallHistoryEntry>>(File.ReadAllText(HistoryFile));
+                    _entries = JsonSerializer.Deserialize<List<InstallHistoryEntry>>(File.ReadAllText(HistoryFile));
                 }
 
-                _logging.TraceInformation($"Install history has {Entries.Count} entries", GetType(), nameof(Initialize));
+                _logging.TraceInformation($"Install history has {_entries.Count} entries", GetType(), nameof(Initialize));
             }
         }
 
@@ -45,9 +43,9 @@ namespace DSAServiceCore.Controllers
         {
             lock (_lock)
             {
-                Entries.Add(entry);
+                _entries.Add(entry);
                 Directory.CreateDirectory(Path.GetDirectoryName(HistoryFile));
-                File.WriteAllText(HistoryFile, JsonSerializer.Serialize(Entries));
+                File.WriteAllText(HistoryFile, JsonSerializer.Serialize(_entries));
             }
         }
     }
