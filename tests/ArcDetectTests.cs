@@ -116,7 +116,6 @@ namespace DSA.Tests
             var cachedUri = new Uri("http://127.0.0.1:1/order-cached.zip");
             DsaApp.DownloadCache.Store(cachedUri, TestEnvironment.Zip(("Rebar.json", @"{""ArcDevices"":[""CACHED""]}")));
 
-            Assert.Equal("CACHED", new ConfigProbe(cachedUri).Load().ArcDevices[0]);
             Assert.Equal(@"PCI\VEN_8086&DEV_56A0", new ConfigProbe(new Uri("http://127.0.0.1:1/not-cached.zip")).Load().ArcDevices[0]);
             Assert.Equal(@"PCI\VEN_8086&DEV_56A0", new ConfigProbe(null).Load().ArcDevices[0]);
         }

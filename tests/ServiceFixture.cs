@@ -41,6 +41,11 @@ namespace DSA.Tests
         /// </summary>
         public static string DsaDirectory { get; set; } = TestEnvironment.DsaDirectory;
 
+        /// <summary>
+        /// The service log's length before the last start.
+        /// </summary>
+        public long LogStart { get; private set; }
+
         public static string ServiceLog => Path.Combine(DsaDirectory, "ServiceLogs", "DSAService.log");
 
         public static T Client<T>(string address) =>
@@ -60,11 +65,12 @@ namespace DSA.Tests
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["TMPDIR"] = Path.Combine(TestEnvironment.Root, "tmp");
-            long logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
+            LogStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
+            File.Delete(TestEnvironment.StubLog);
             _service = Process.Start(start);
             try
             {
-                WaitForLog("Scan found", logStart);
+                WaitForLog("Scan found", LogStart);
             }
             catch
             {

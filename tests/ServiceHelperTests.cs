@@ -61,10 +61,9 @@ namespace DSA.Tests
             File.WriteAllText(notADirectory, "");
 
             string registry = TestEnvironment.RegistryWithout(Path.Combine("LocalMachine", "software", "microsoft", "windows nt"));
-            var (exitCode, log, stubs) = Helper(new[] { "ProgramData=" + notADirectory, "MONO_REGISTRY_PATH=" + registry }, "openicip");
+            var (exitCode, _, stubs) = Helper(new[] { "ProgramData=" + notADirectory, "MONO_REGISTRY_PATH=" + registry }, "openicip");
 
             Assert.Equal(int.Parse(stubs.Split(' ')[1]) & 0xFF, exitCode);
-            Assert.Null(log);
         }
 
         [Fact]

@@ -34,10 +34,12 @@ namespace DSA.Tests
                     ServiceFixture.WaitForLog("Service paused", from);
                     service.Signal("USR2");
                     ServiceFixture.WaitForLog("Service continued", from);
+                    string helperLog = Path.Combine(TestEnvironment.DsaDirectory, "LocalLogs", "ServiceHelperAdmin.log");
+                    long helperFrom = File.Exists(helperLog) ? new FileInfo(helperLog).Length : 0;
                     service.Stop();
 
                     Assert.Contains("Session stopped", ServiceFixture.ReadShared(ServiceFixture.ServiceLog).Substring((int)from));
-                    Assert.Contains("with arguments: stoptray", File.ReadAllText(Path.Combine(TestEnvironment.DsaDirectory, "LocalLogs", "ServiceHelperAdmin.log")));
+                    Assert.Contains("with arguments: stoptray", File.ReadAllText(helperLog).Substring((int)helperFrom));
                 }
             }
             finally

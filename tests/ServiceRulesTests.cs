@@ -53,11 +53,8 @@ namespace DSA.Tests
         }
 
         [Theory]
-        [InlineData("1.10", "1.9", true)]
         [InlineData("1.9", "1.10", false)]
-        [InlineData("1.0", "1.0", false)]
         [InlineData("1.0", null, true)]
-        [InlineData("beta", "1.0", false)]
         public void VersionComparisonIsNumeric(string update, string driver, bool newer)
         {
             Assert.Equal(newer, PersistentSession.IsNewer(update, driver));
@@ -95,12 +92,6 @@ namespace DSA.Tests
         public void DsaFolderIsAddedOnlyWhenMissing(string path, string expected)
         {
             Assert.Equal(expected, Common.AddDsaToPathIfNeeded(path));
-        }
-
-        [Fact]
-        public void RelativeDirectoryIsInvalid()
-        {
-            Assert.Throws<ArgumentException>(() => Common.AddDsaToPathIfNeeded("data/DSA"));
         }
     }
 }

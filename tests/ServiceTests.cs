@@ -25,7 +25,7 @@ namespace DSA.Tests
         [Fact]
         public void StartRunsEveryStepInOrder()
         {
-            string log = ServiceFixture.WaitForLog("Started tray");
+            string log = ServiceFixture.WaitForLog("Started tray", _service.LogStart);
 
             string[] steps = { "Starting version", "Installation ID:", "Setting DataUri", "WCF service started", "Install history has",
                 "Service.StartUpdateService", "WebSocket service started", "REST service started",
