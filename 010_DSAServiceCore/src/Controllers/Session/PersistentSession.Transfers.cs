@@ -71,11 +71,10 @@ namespace DSAServiceCore.Controllers.Session
         /// <summary>
         /// True for an update of the last scan whose package is in the download directory.
         /// </summary>
-        public bool IsDownloaded(int updateId)
-        {
-            AvailableUpdate update = GetAvailableUpdate(updateId);
-            return update?.FileName != null && File.Exists(Path.Combine(new SettingsReadController().GetDsaDownloadDirectory(), update.FileName));
-        }
+        public bool IsDownloaded(int updateId) => IsDownloaded(GetAvailableUpdate(updateId), new SettingsReadController().GetDsaDownloadDirectory());
+
+        private static bool IsDownloaded(AvailableUpdate update, string downloadDirectory) =>
+            update?.FileName != null && File.Exists(Path.Combine(downloadDirectory, update.FileName));
 
         /// <summary>
         /// What the helper needs to start a downloaded update's installer; null for an unknown or

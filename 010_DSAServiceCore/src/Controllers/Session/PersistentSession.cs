@@ -137,7 +137,7 @@ namespace DSAServiceCore.Controllers.Session
 
                 foreach (AvailableUpdate update in updates.Where(u => !results.AvailableUpdates.Contains(u)))
                 {
-                    update.PreviouslyDownloaded = update.FileName != null && File.Exists(Path.Combine(downloadDirectory, update.FileName));
+                    update.PreviouslyDownloaded = IsDownloaded(update, downloadDirectory);
                     results.AvailableUpdates.Add(update);
                 }
             }
