@@ -69,6 +69,7 @@ namespace DSAServiceCore.Controllers.DsaWebClient
             }
 
             frame.Write(payload, 0, payload.Length);
+            byte[] frameBytes = frame.ToArray();
             Stream[] clients;
             lock (_clients)
             {
@@ -79,7 +80,7 @@ namespace DSAServiceCore.Controllers.DsaWebClient
             {
                 try
                 {
-                    await client.WriteAsync(frame.ToArray(), 0, (int)frame.Length);
+                    await client.WriteAsync(frameBytes, 0, frameBytes.Length);
                 }
                 catch (Exception)
                 {
