@@ -477,7 +477,7 @@ namespace Intel.DSA.Service
                     timestamp = Convert.ToDateTime(value);
                 }
 
-                EventLog eventLog = new EventLog("Application");
+                using EventLog eventLog = new EventLog("Application");
                 List<EventLogEntry> entries = eventLog
                     .Entries
                     .Cast<EventLogEntry>()
