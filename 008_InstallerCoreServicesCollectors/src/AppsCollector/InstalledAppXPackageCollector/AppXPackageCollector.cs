@@ -69,7 +69,7 @@ public class AppXPackageCollector : IAppXPackageCollector
 
             string name = ExtractName(packageFamilyName);
 
-            return installedAppXPackageInfos.Any(e => e.Name == name);
+            return installedAppXPackageInfos.Any(e => string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase));
         }
         catch (Exception ex)
         {
@@ -162,8 +162,7 @@ public class AppXPackageCollector : IAppXPackageCollector
             throw new InvalidOperationException("Cannot determine whether package is installed. Package name contains invalid characters.");
         }
 
-        // PowerShell matches -Name without regard to case, while the cached lookup compares names
-        // with ==, which is case-sensitive, so the two checks can disagree.
+        // PowerShell matches -Name without regard to case, as the cached lookup does.
         string command = "Get-AppxPackage -Name " + name;
 
         var processStartInfo = new ProcessStartInfo()
