@@ -90,12 +90,11 @@ namespace Installer.Services.BehaviourExecutor.DeviceOperationsDefiner.DisplayDe
             }
             catch (Exception exception)
             {
-                // Every failure, including the type check above, is logged and turned into an
-                // empty result, so callers cannot tell a failure from a run with nothing to do.
+                // Every failure, including the type check above, is logged and passed on, so
+                // callers cannot mistake a failure for a run with nothing to do.
                 Logger.Exception(exception, "Something went wrong while getting gfx install operations.");
+                throw;
             }
-
-            return new List<DriverOperation>();
         }
 
         /// <summary>
