@@ -57,7 +57,7 @@ namespace DSA.Tests
 
         public void Start()
         {
-            string bin = TestEnvironment.Bin.Replace(Path.Combine("tests", "bin"), Path.Combine("003_IntelDSAService", "bin"));
+            string bin = TestEnvironment.Bin.Replace(Path.Combine("tests", "bin"), Path.Combine("IntelDSAService", "bin"));
             var start = new ProcessStartInfo("mono-service", $"--no-daemon -l:{Path.Combine(TestEnvironment.Root, "dsa.lock")} DSAService.exe")
             {
                 UseShellExecute = false,
