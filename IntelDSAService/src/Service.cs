@@ -665,12 +665,12 @@ namespace Intel.DSA.Service
                 {
                 }
 
-                ((IDisposable)Global.Logging)?.Dispose();
+                Global.Logging?.Dispose();
                 // The static references are cleared after disposal. Anything touching
                 // Global.Logging after stop must expect null.
                 Global.Logging = null;
 
-                ((IDisposable)Global.NetworkLogging)?.Dispose();
+                Global.NetworkLogging?.Dispose();
                 Global.NetworkLogging = null;
             }
             catch
